@@ -1,0 +1,18 @@
+using System;
+
+using AutoMapper;
+
+namespace Draravo.Helpers
+{
+	public class EnumToIntTypeConverter : ITypeConverter<Enum, int>
+	{
+		/// <summary>
+		/// Unboxes straight to int, so an enum whose underlying type is not int throws
+		/// InvalidCastException.
+		/// </summary>
+		public int Convert(ResolutionContext context)
+		{
+			return (int)context.SourceValue;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+ 
+namespace Draravo
+{
+    /// <summary>
+    /// Representerar en lista med företag.
+    /// </summary>
+    [CollectionDataContract (Namespace="https://api.acme.example/api/")]
+    public class Companies : List<Company>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+ 
+namespace Draravo
+{
+    /// <summary>
+    /// Representerar en lista med valutor.
+    /// </summary>
+    [CollectionDataContract (Namespace="https://api.acme.example/api/")]
+    public class Currencies : List<Currency> { }
+}

@@ -1,0 +1,46 @@
+using FendafenInterface;
+using System.Diagnostics.CodeAnalysis;
+using Draravo;
+
+namespace EvveVia
+{
+    /// <summary>
+    /// Base for the table CRUD classes: holds the table factory and the context. Subclasses set
+    /// _context themselves.
+    /// </summary>
+    public class BaseCRUD
+    {
+        /// <summary>
+        /// Den kontext som styr hur metoderna i den här klassen arbetar.
+        /// </summary>
+        protected IDraravoContext _context;
+        
+        /// <summary>
+        /// Den factory som fabrikerar tabellobjekt i denna CRUD-struktur.
+        /// </summary>
+        public ITableFactory _tableFactory;
+
+        public BaseCRUD(ITableFactory tableFactory)
+        {
+            _tableFactory = tableFactory;
+        }
+
+        /// <summary>
+        /// Kontrollera att detta system är helt initierat så att ett företag och ett räkenskapsår är valt.
+        /// Annars kastas undantaget BusinessLogicException.
+        /// </summary>
+        protected void CheckCompanyAndFiscalYear()
+        {
+            // Company is checked before the fiscal year, so when both are missing the company
+            // error is reported.
+            if(_context.Company == null)
+            {
+                throw new BusinessLogicException("Företag är inte valt.");
+            }
+            if (_context.PrimaryFiscalYear == null)
+            {
+                throw new BusinessLogicException("Räkenskapsår är inte valt.");
+            }
+        }
+    }
+}
