@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Linq;
 using System.Web;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;

@@ -10,9 +10,9 @@ namespace Draravo.Helpers
 		/// Unboxes straight to int, so an enum whose underlying type is not int throws
 		/// InvalidCastException.
 		/// </summary>
-		public int Convert(ResolutionContext context)
+		public int Convert(Enum source, int destination, ResolutionContext context)
 		{
-			return (int)context.SourceValue;
+			return (int)(object)source;
 		}
 	}
 }

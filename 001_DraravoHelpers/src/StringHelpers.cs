@@ -1,5 +1,5 @@
-using AngleSharp.Dom.Html;
-using AngleSharp.Parser.Html;
+using AngleSharp.Html.Dom;
+using AngleSharp.Html.Parser;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -666,7 +666,7 @@ namespace Draravo.Helpers
             IHtmlDocument utdata;
             try
             {
-                utdata = htmlParser.Parse(godkändOutermostHtml);
+                utdata = htmlParser.ParseDocument(godkändOutermostHtml);
             }
             catch (Exception ex)
             {
