@@ -101,6 +101,7 @@ namespace Draravo
 
     private void LoadYears()
     {
+      _fiscalYears.Clear();
       FiscalYear last = null;
       var ftable = new LazyLoadedTable<REKAR>(CompanyDataDirectory);
       foreach (var rekar in ftable)

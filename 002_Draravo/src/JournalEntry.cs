@@ -10,6 +10,7 @@ using FendafenDatabase;
 
 
 using EvveVia;
+using Draravo.Helpers;
 using System.Diagnostics;
 
 namespace Draravo {

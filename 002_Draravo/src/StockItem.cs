@@ -1,4 +1,3 @@
-using Draravo.Common;
 using FendafenDatabase;
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics;

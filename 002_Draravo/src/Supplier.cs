@@ -1,4 +1,3 @@
-using Draravo.Common;
 using FendafenDatabase;
 using System;
 using System.ComponentModel.DataAnnotations;
