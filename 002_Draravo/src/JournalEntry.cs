@@ -327,6 +327,20 @@ namespace Draravo {
 
 		public LedgerEntry(KONTER k, IDraravoContext context) : base(context)
         {
+			AccountInternal = k.Kontonr;
+			Account = context.TranslateInternalAccountToPresentation(k.Kontonr);
+			FiscalYear = k.Rekar;
+			Journal = k.Serie;
+			JournalEntry = k.Vernr;
+			LineId = k.Radnr;
+			CostUnit = k.Kstnr;
+			Project = k.Projnr;
+			Amount = k.Belopp;
+			Currency = k.Valutakod;
+			AmountInCurrency = k.Vbelopp;
+			ExchangeRate = k.Kurs;
+			LedgerDate = k.Datum;
+			Text = k.Text;
         }
     }
 }

@@ -1,4 +1,6 @@
 using FendafenInterface;
+using System;
+using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Draravo;
 
@@ -41,6 +43,25 @@ namespace EvveVia
             {
                 throw new BusinessLogicException("Räkenskapsår är inte valt.");
             }
+        }
+
+        /// <summary>
+        /// Läser alla poster i tabellen, framåt från den första.
+        /// </summary>
+        protected List<TRecord> ReadRecords<TRecord>(string dir) where TRecord : class, new()
+        {
+            var records = new List<TRecord>();
+            using (var table = _tableFactory.CreateInstance<TRecord>(dir))
+            {
+                table.LoadImage();
+                table.SettCursor(TA_POSITION.FIRST);
+                while (table.LesPost(TA_RIKTNING.FÖRLÄNGS) == TA_STATUS.OK)
+                {
+                    records.Add(table.Current);
+                }
+                table.ReleaseImage();
+            }
+            return records;
         }
     }
 }
