@@ -253,8 +253,7 @@ namespace Draravo
         {
           return null;
         }
-        // NOTE: We must be able to use the internal format for some of the sections e.g the summary.
-        if (_accountTranslations.ContainsKey(presentationId))
+        if (_accountReverseTranslations.ContainsKey(presentationId))
         {
           return _accountReverseTranslations[presentationId];
         }

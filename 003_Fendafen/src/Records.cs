@@ -228,4 +228,56 @@ namespace FendafenDatabase
         public bool Reglerad { get; set; }
         public DateTime Senkondat { get; set; }
     }
+
+    /// <summary>Kundfaktura (huvud) med summor.</summary>
+    public class KUNDFAKT
+    {
+        public int Rekar { get; set; }
+        [Key]
+        public int Fakturanr { get; set; }
+        public string Kundnr { get; set; }
+        public Invoice.InvoiceType Typ { get; set; }
+        public DateTime? Fakturadatum { get; set; }
+        public string Leveranssatt { get; set; }
+        public string Leveransvillkor { get; set; }
+        public DateTime? Leveransdatum { get; set; }
+        public string Foljesedelnr { get; set; }
+        public DateTime? Orderdatum { get; set; }
+        public DateTime? Forfallodatum { get; set; }
+        public int? Kredittid { get; set; }
+        public string VarReferens { get; set; }
+        public string VartOrdernr { get; set; }
+        public string ErReferens { get; set; }
+        public string ErtOrdernr { get; set; }
+        public decimal SumExMoms { get; set; }
+        public decimal Momsunderlag0 { get; set; }
+        public decimal Momsunderlag1 { get; set; }
+        public decimal Momsunderlag2 { get; set; }
+        public decimal Momsunderlag3 { get; set; }
+        public decimal Momsbel1 { get; set; }
+        public decimal Momsbel2 { get; set; }
+        public decimal Momsbel3 { get; set; }
+        public decimal Momsbel { get; set; }
+        public decimal Avrundning { get; set; }
+        public decimal Faktbel { get; set; }
+    }
+
+    /// <summary>Rad på en kundfaktura.</summary>
+    public class DRAD
+    {
+        public int Rekar { get; set; }
+        [Key]
+        public int Fakturanr { get; set; }
+        public int Radnr { get; set; }
+        public DRADTYP Radtyp { get; set; }
+        public SD_MOMSSATS Momssats { get; set; }
+        public string Artnr { get; set; }
+        public string Benamning { get; set; }
+        public decimal? Antal { get; set; }
+        public string Enhet { get; set; }
+        public decimal? Apris { get; set; }
+        public decimal? Rabatt { get; set; }
+        public decimal? Radbelopp { get; set; }
+        public string Kontonr { get; set; }
+    }
 }

@@ -63,5 +63,26 @@ namespace EvveVia
             }
             return records;
         }
+
+        /// <summary>
+        /// Finns en post med nyckeln key i tabellen?
+        /// </summary>
+        protected bool Exists<TRecord>(string dir, string key) where TRecord : class, new()
+        {
+            using (var table = _tableFactory.CreateInstance<TRecord>(dir))
+            {
+                return table.Find(key, TA_SOKVILLK.EXAKTLIKA) == TA_STATUS.OK;
+            }
+        }
+
+        /// <summary>
+        /// Lägger till en ny post, fylld av fill, sist i tabellen.
+        /// </summary>
+        protected void Insert<TRecord>(IWritingTable<TRecord> table, Action<TRecord> fill) where TRecord : class, new()
+        {
+            table.SetNewCurrentRecord();
+            fill(table.Current);
+            table.NyPostFelkoll();
+        }
     }
 }
