@@ -1,4 +1,3 @@
-using DraravoClassicService;
 using log4net;
 using RestApiServer.Models;
 using Topshelf;

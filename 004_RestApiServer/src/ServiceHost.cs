@@ -1,4 +1,3 @@
-using DraravoClassicService;
 using Microsoft.Owin.Hosting;
 using FendafenInterface;
 using RestApiServer.Models;

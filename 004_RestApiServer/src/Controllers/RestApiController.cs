@@ -15,6 +15,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Claims;
+using Claim = System.Security.Claims.Claim;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
