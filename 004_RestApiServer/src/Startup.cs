@@ -9,6 +9,7 @@ using System.Net.Http.Formatting;
 using System.Web.Http;
 using System.Web.Http.Filters;
 using System.Web.Http.Owin;
+using System.Web.Http.Tracing;
 
 namespace RestApiServer
 {
@@ -26,7 +27,14 @@ namespace RestApiServer
             config.Formatters.JsonFormatter.Indent = true;
             config.Formatters.XmlFormatter.Indent = true;
 
+            config.Services.Replace(typeof(ITraceWriter), new WepApiTraceWriter());
+
             // Web API routes
+            config.Routes.MapHttpRoute(
+                name: "ManageApi",
+                routeTemplate: "api/Manage/{action}",
+                defaults: new { controller = "Manage" }
+            );
             config.Routes.MapHttpRoute(
                 name: "DefaultApi",
                 routeTemplate: "api/{action}/{id}",

@@ -21,6 +21,7 @@ namespace RestApiServer.Controllers
 
         private static void UnzipTestData(string dir)
         {
+            dir = System.IO.Path.GetFullPath(dir);
             try
             {
                 System.IO.Directory.Delete(dir, true);
