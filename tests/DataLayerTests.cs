@@ -93,6 +93,14 @@ namespace Tests
             Assert.Equal(new DateTime(2026, 4, 15), mars.LockedDate);
             Assert.False(context.GetLock(new DateTime(2026, 1, 10)).Locked);
             Assert.Null(context.GetLock(new DateTime(2026, 2, 10)));
+
+            var ini = Path.GetTempFileName();
+            File.WriteAllText(ini, "[REDPER 9912]\nLast=J\nLastDatum=0100\n[REDPER 0001]\nLast=j\n");
+            var sektioner = new INIFileParser.IniFile(ini).Sections.Select(s => new Lock(s)).ToList();
+            Assert.Equal(new DateTime(1999, 12, 1), sektioner[0].Month.StartDatum);
+            Assert.Equal(new DateTime(2000, 1, 1), sektioner[0].LockedDate);
+            Assert.False(sektioner[1].Locked);
+            Assert.Equal(new DateTime(), sektioner[1].LockedDate);
         }
 
         [Fact]

@@ -16,10 +16,6 @@ namespace Draravo.CommonTypes
             _ar = yyMM / 100;
             _ar += _ar > 50 ? 1900 : 2000;
             _manad = yyMM % 100;
-            if (_manad < 1 || _manad > 12)
-            {
-                throw new ArgumentOutOfRangeException(nameof(yyMM), "Ogiltig månad: " + yyMM);
-            }
         }
 
         public Manad(DateTime date)
