@@ -49,7 +49,6 @@ namespace Microsoft.Owin
         /// <summary>The values joined by ", ", or null.</summary>
         public string Get(string key) => TryGetValue(key, out var values) ? string.Join(", ", values) : null;
 
-        public void Append(string key, string value) => this[key] = TryGetValue(key, out var v) ? v.Concat(new[] { value }).ToArray() : new[] { value };
     }
 
     public interface IOwinContext
