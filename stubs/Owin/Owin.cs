@@ -48,7 +48,6 @@ namespace Microsoft.Owin
 
         /// <summary>The values joined by ", ", or null.</summary>
         public string Get(string key) => TryGetValue(key, out var values) ? string.Join(", ", values) : null;
-
     }
 
     public interface IOwinContext
