@@ -400,7 +400,9 @@ namespace Draravo.Helpers
 
 								if(visaÄndringarJämförtMedObjektet)
 								{
-									_ändratVärde = ClassHelpers.ObjectAsHtmlTable_ValueIsHtmlPrefix + _byggTabellenRekursivt(_gamlaReaderen.CurrentToken, null, döljTommaOchOändradeVärden);
+									// An old reader that stands on no container (a value, or past a shorter list) gives an empty table.
+									var _gamlaToken = _gamlaReaderen.TokenType == JsonToken.StartObject || _gamlaReaderen.TokenType == JsonToken.StartArray ? _gamlaReaderen.CurrentToken : JValue.CreateNull();
+									_ändratVärde = ClassHelpers.ObjectAsHtmlTable_ValueIsHtmlPrefix + _byggTabellenRekursivt(_gamlaToken, null, döljTommaOchOändradeVärden);
 
 									//# Jämför objektet som en html-tabell, istället för att jämföra dess egenskaper en och en.
 									if(!_ändratVärde.Equals(_värdet))
@@ -437,7 +439,7 @@ namespace Draravo.Helpers
 								if(_namnet == null)
 									_namnet = _indexeratNamn(räknare);
 
-								_värdet = (_nyaReaderen.Value ?? "").ToString();
+								_värdet = _läsVärdet(_nyaReaderen);
 
 								if(visaÄndringarJämförtMedObjektet)
 								{
@@ -450,7 +452,7 @@ namespace Draravo.Helpers
 									}
 									else
 									{
-										_ändratVärde = (_gamlaReaderen.Value ?? "").ToString();
+										_ändratVärde = _läsVärdet(_gamlaReaderen);
 										if(!_ändratVärde.Equals(_värdet))
 										{
 											_ändradeVärdet = true;
@@ -460,6 +462,9 @@ namespace Draravo.Helpers
 											_ändratVärde = "";
 										}
 									}
+
+									// Where the old object has a list or an object, the old reader moves past it too.
+									_gamlaReaderen.Skip();
 								}
 
 								// A row is hidden only when its value is empty and unchanged.
@@ -560,7 +565,7 @@ namespace Draravo.Helpers
 			//# Om värdet redan är html, t.ex. en html-tabell.
 			if(värdet.StartsWith(ObjectAsHtmlTable_ValueIsHtmlPrefix, StringComparison.Ordinal))
 			{
-				nyaVärdet = värdet.Replace(ObjectAsHtmlTable_ValueIsHtmlPrefix, "");
+				nyaVärdet = värdet.Substring(ObjectAsHtmlTable_ValueIsHtmlPrefix.Length);
 			}
 			else
 			{
@@ -569,7 +574,7 @@ namespace Draravo.Helpers
 				{
 					nyaVärdet = värdet.TillKomplettHtml().ToString();
 				}
-				else
+				else if(!StringHelpers.IsNullOrWhiteSpace(nyaVärdet))
 				{
 					//# Hanteras som en vanlig textrad.
 					nyaVärdet = "<p>" + WebUtility.HtmlEncode(nyaVärdet) + "</p>";
@@ -583,7 +588,8 @@ namespace Draravo.Helpers
 
 		/// <summary>
 		/// Wraps content in &lt;p&gt; unless it already starts with "&lt;p" (in any case), and adds
-		/// the prefix so the table inserts it as HTML. Empty content is written as "".
+		/// the prefix so the table inserts it as HTML. It is written as a raw value, which no plain
+		/// string gives, so only these values count as HTML. Empty content is written as "".
 		/// </summary>
 		public class SpecialIHtmlStringConverter : JsonNETHelpers.IHtmlStringConverter
 		{
@@ -608,13 +614,25 @@ namespace Draravo.Helpers
 					if(!_innehållet.StartsWithCaseInsensitive("<p"))
 						_innehållet = "<p>" + _innehållet + "</p>";
 
-					writer.WriteValue(ObjectAsHtmlTable_ValueIsHtmlPrefix + _innehållet);
+					writer.WriteRawValue(ObjectAsHtmlTable_ValueIsHtmlPrefix + _innehållet);
 				}
 
 			}
 		}
 
 
+
+		/// <summary>
+		/// A plain string that begins with the prefix is text, not HTML: it is given encoded, with
+		/// the prefix before it.
+		/// </summary>
+		static string _läsVärdet(JsonReader reader)
+		{
+			var värdet = (reader.Value ?? "").ToString();
+			if(reader.TokenType != JsonToken.Raw && värdet.StartsWith(ObjectAsHtmlTable_ValueIsHtmlPrefix, StringComparison.Ordinal))
+				return ObjectAsHtmlTable_ValueIsHtmlPrefix + "<p>" + WebUtility.HtmlEncode(värdet) + "</p>";
+			return värdet;
+		}
 
 		/// <summary>
 		/// Gives "[3]" for 3.

@@ -39,7 +39,7 @@ namespace Draravo.Helpers
 				return null;
 
 			// Everything after the first word counts as the surname. A single word gives null.
-			var efternamnet = komplettNamn.Replace(ordlistan[0] + " ", "");
+			var efternamnet = komplettNamn.Substring(ordlistan[0].Length + 1);
 			return StringHelpers.FirstCharToUpper(efternamnet);
 		}
 

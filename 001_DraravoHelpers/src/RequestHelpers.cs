@@ -183,7 +183,7 @@ namespace Draravo.Helpers
                 response.Headers.Remove("Content-Encoding");
                 response.AppendHeader("Content-Encoding", "gzip");
                 response.Headers.Remove("Vary");
-                response.AppendHeader("Vary", "Content-Encoding");
+                response.AppendHeader("Vary", "Accept-Encoding");
                 // The compressor writes into the current filter, so any filter already in the
                 // chain still runs after compression.
                 response.Filter = new GZipStream(response.Filter, CompressionMode.Compress);
@@ -193,7 +193,7 @@ namespace Draravo.Helpers
                 response.Headers.Remove("Content-Encoding");
                 response.AppendHeader("Content-Encoding", "deflate");
                 response.Headers.Remove("Vary");
-                response.AppendHeader("Vary", "Content-Encoding");
+                response.AppendHeader("Vary", "Accept-Encoding");
                 response.Filter = new DeflateStream(response.Filter, CompressionMode.Compress);
             }
         }
@@ -233,7 +233,8 @@ namespace Draravo.Helpers
 
         private static void _writeBody(HttpRequestBase request, StringWriter writer)
         {
-            using (var reader = new StreamReader(request.InputStream))
+            // leaveOpen: the request keeps its input stream for whatever reads the body next.
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8, true, 1024, true))
             {
                 try
                 {

@@ -304,7 +304,7 @@ namespace Draravo.Helpers
             if (typeof(T) == typeof(string))
             {
                 // En sträng kodas som den är, utan JSON-serialisering.
-                json = data.ToString();
+                json = data?.ToString();
             }
             else
             {
