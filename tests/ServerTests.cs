@@ -5,6 +5,9 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using log4net;
+using log4net.Appender;
+using log4net.Repository.Hierarchy;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -47,6 +50,31 @@ namespace Tests
             var okänd = Server.Login("grant_type", "magic");
             Assert.Equal(HttpStatusCode.BadRequest, okänd.StatusCode);
             Assert.Contains("Unknown grant_type", okänd.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void BasicLoginIsGrantedAndItsSecretKeptOutOfTheLog()
+        {
+            var hemligt = Convert.ToBase64String(Encoding.ASCII.GetBytes("test:test-hemligt"));
+            var login = new HttpRequestMessage(HttpMethod.Post, Server.Url + "login")
+            {
+                Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("grant_type", "client_credentials") })
+            };
+            login.Headers.Authorization = new AuthenticationHeaderValue("Basic", hemligt);
+            var minne = new MemoryAppender();
+            var root = ((Hierarchy)LogManager.GetRepository()).Root;
+            root.AddAppender(minne);
+            try
+            {
+                using (var http = new HttpClient())
+                    Assert.Equal(HttpStatusCode.OK, http.SendAsync(login).Result.StatusCode);
+            }
+            finally
+            {
+                root.RemoveAppender(minne);
+            }
+            Assert.Contains(minne.GetEvents(), e => e.RenderedMessage.Contains("Authorization"));
+            Assert.DoesNotContain(minne.GetEvents(), e => e.RenderedMessage.Contains(hemligt));
         }
 
         [Fact]

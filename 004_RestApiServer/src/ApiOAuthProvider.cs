@@ -18,7 +18,8 @@ namespace RestApiServer
             _log.Debug("Login '" + context.Request.Method + "' request with headers:");
             foreach (var pair in context.Request.Headers)
             {
-                _log.Debug("  " + pair.Key + " = " + string.Join(", ", pair.Value));
+                // Authorization carries the client secret (Basic) or a token, so it is masked like the form's secrets.
+                _log.Debug("  " + pair.Key + " = " + (string.Equals(pair.Key, "Authorization", System.StringComparison.OrdinalIgnoreCase) ? "*******" : string.Join(", ", pair.Value)));
             }
 
             SetCORSPolicy(context.OwinContext);

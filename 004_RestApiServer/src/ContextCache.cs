@@ -4,6 +4,7 @@ using log4net;
 using RestApiServer.Models;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace RestApiServer
 {
@@ -125,16 +126,16 @@ namespace RestApiServer
         }
 
         /// <summary>
-        /// Ta bort entry nom den har funnits för länge.
+        /// Ta bort alla entries som inte använts på för länge, inte bara den som efterfrågas.
         /// </summary>
         private void InvalidateOld(ContextParameters param)
         {
-            if (_allContexts.ContainsKey(param))
+            foreach (var key in _allContexts.Keys.ToList())
             {
-                var elapsed = (DateTime.Now - _allContexts[param].LastUsed);
+                var elapsed = (DateTime.Now - _allContexts[key].LastUsed);
                 if (elapsed > new TimeSpan(0, 4, 0))
                 {
-                    _allContexts.Remove(param);
+                    _allContexts.Remove(key);
                 }
             }
         }

@@ -39,7 +39,7 @@ namespace RestApiServer
                 factory.SetDescription("En server som ger åtkomst till Draravo-data via http/https.");
             });
 
-            return 0;
+            return (int)rc;
             
         }
     }

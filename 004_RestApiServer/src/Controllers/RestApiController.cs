@@ -453,6 +453,11 @@ namespace RestApiServer.Controllers {
 			// Check authorization
 			CheckThatUserIsAllowedToWrite();
 
+			if (item == null) {
+				var response10 = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Anropet saknar faktura.");
+				throw new HttpResponseException(response10);
+			}
+
 			if ( ! item.InvoiceDate.HasValue) {
 				// Eftersom det är meningslöst att fakturera på ett datum som inte ligger i ett räkenskapsår
 				// måste vi ha ett datum här för att kunna välja räkenskapsår.

@@ -43,7 +43,8 @@ namespace RestApiServer.Controllers.Filters
                 {
                     string[] addresses = xff.Split(new char[] { ',' });
                     var lastNdx = addresses.Length - 1;
-                    return IPAddress.Parse(addresses[lastNdx]).ToString();
+                    // The list may have spaces after its commas, or hold a name where an address should be.
+                    return IPAddress.TryParse(addresses[lastNdx].Trim(), out IPAddress address) ? address.ToString() : addresses[lastNdx].Trim();
                 }
                 else
                 {
