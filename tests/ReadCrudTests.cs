@@ -43,6 +43,11 @@ namespace Tests
             var fel = Assert.Throws<ItemNotFoundException>(() => new CustomersCRUD(_factory, _context).RetreiveItem("K999"));
             Assert.Contains("K999", fel.Message);
             Assert.Throws<ItemNotFoundException>(() => new CompaniesCRUD(_factory, _context).RetreiveItem("INGET"));
+
+            var artiklar = new StringWriter();
+            using (var xml = System.Xml.XmlWriter.Create(artiklar))
+                new System.Runtime.Serialization.DataContractSerializer(typeof(StockItems)).WriteObject(xml, new StockItems { new StockItem { Id = "A1", Name = "Bröd" } });
+            Assert.Contains(">A1<", artiklar.ToString());
         }
 
         [Fact]

@@ -86,8 +86,8 @@ namespace Tests
             var data = Testdata.Kopia();
             var demo = Path.Combine(data, "DEMO");
             Directory.Move(Path.Combine(demo, "2601"), Path.Combine(demo, "2501"));
-            // 2501 open ("Closed" is open in FiscalYear's mapping), so 2601 is the second open year.
-            File.WriteAllText(Path.Combine(demo, "REKAR.EXD"), File.ReadAllText(Path.Combine(demo, "REKAR.EXD")).Replace("Manually_closed", "Closed"));
+            // 2501 open, so 2601 is the second open year.
+            File.WriteAllText(Path.Combine(demo, "REKAR.EXD"), File.ReadAllText(Path.Combine(demo, "REKAR.EXD")).Replace("Manually_closed", "Unclosed"));
             var db = Path.Combine(demo, "2501");
             var konton = new LazyLoadedTable<KONTO>(db).ToList();
             konton.Single(k => k.Kontonr1 == "3001").Kontonr2 = "3010";
@@ -156,6 +156,7 @@ namespace Tests
         {
             Assert.Throws<EvveVia.ValidationException>(() => new InvoiceDetail { Quantity = 1, UnitPrice = 1, ItemSubtotal = 1, AccountId = "3001" }.Validate(1));
             Assert.Throws<EvveVia.ValidationException>(() => new InvoiceDetail { Quantity = 1, UnitPrice = 1 }.Validate(1));
+            Assert.Throws<EvveVia.ValidationException>(() => new InvoiceDetail { Quantity = 1, UnitPrice = 1, AccountId = "" }.Validate(1));
             Assert.Throws<EvveVia.ValidationException>(() => new InvoiceDetail { UnitPrice = 1 }.Validate(1));
             Assert.Throws<EvveVia.ValidationException>(() => new InvoiceDetail { Quantity = 1.234m, UnitPrice = 1, AccountId = "3001" }.Validate(2));
             Assert.Throws<EvveVia.ValidationException>(() => new InvoiceDetail { VATCategory = 7 }.Validate(1));

@@ -84,13 +84,13 @@ namespace Draravo
             // A status not listed here leaves _closed at its default of false.
             switch (r.Status) {
                 case ARS_STATUS_ENUM.Invalid:
-                case ARS_STATUS_ENUM.Unclosed:
                 case ARS_STATUS_ENUM.AutoClosed:
                 case ARS_STATUS_ENUM.Manually_closed:
-                    _closed = true;
-                    break;
                 case ARS_STATUS_ENUM.Closed:
                 case ARS_STATUS_ENUM.Forced_Closed:
+                    _closed = true;
+                    break;
+                case ARS_STATUS_ENUM.Unclosed:
                     _closed = false;
                     break;
             }

@@ -206,7 +206,7 @@ namespace Draravo {
             	// the calculated and given totals cannot disagree.
             	if (Quantity.HasValue && UnitPrice.HasValue && ItemSubtotal.HasValue)
             		throw new EvveVia.ValidationException(string.Format("Fakturarad {0} får inte innehålla både antal, apris och radtotal.", nr));
-            	if (AccountId == null)
+            	if (string.IsNullOrEmpty(AccountId))
             		throw new EvveVia.ValidationException(string.Format("Kontonummer saknas på en fakturarad {0}.", nr));
             } else {
             	// Reaching this branch with only one of UnitPrice or Quantity set means the other

@@ -279,7 +279,7 @@ namespace Draravo {
 		public decimal? ExchangeRate { get; set; }
 
 		[Display(Name = "Verifikationsdatum")]
-		[DisplayFormat(ApplyFormatInEditMode = true, DataFormatString = "{yyyy-MM-dd}")]
+		[DisplayFormat(ApplyFormatInEditMode = true, DataFormatString = "{0:yyyy-MM-dd}")]
 		public DateTime? JournalDate { get; set; }
 
 		/// <summary>
@@ -288,7 +288,7 @@ namespace Draravo {
 		[DataMember(Order=7, EmitDefaultValue = false)]
 		[XmlElement]
 		[Display(Name = "Avvikande huvudboksdatum")]
-		[DisplayFormat(ApplyFormatInEditMode = true, DataFormatString = "{yyyy-MM-dd}")]
+		[DisplayFormat(ApplyFormatInEditMode = true, DataFormatString = "{0:yyyy-MM-dd}")]
 		public DateTime? LedgerDate { get; set; }
 
         public bool BaseForReversedVAT { get; set; }

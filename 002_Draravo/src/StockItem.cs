@@ -16,12 +16,14 @@ namespace Draravo
         /// Unik identifierare
         /// </summary>
         [Key]
+        [DataMember(Order = 1)]
         [Display(Name = "Artikelnr"), Required(ErrorMessage = "Artikelnr måste anges"), StringLength(15)]
         public string Id { get; set; }
 
         /// <summary>
         /// Namnet på produkten
         /// </summary>
+        [DataMember(Order = 2)]
         [Display(Name = "Benämning"), Required(ErrorMessage = "Benämning måste anges"), StringLength(100)]
         public string Name { get; set; }
 
@@ -36,8 +38,6 @@ namespace Draravo
         public StockItem(FendafenDatabase.ARTIKEL artikel, IDraravoContext context)
             : base(context)
         {
-            // Id and Name have no DataMember attributes while the class is a DataContract, so the
-            // data contract serializer leaves them out.
             Id = artikel.Artnr;
             Name = artikel.Benemning;
         }
