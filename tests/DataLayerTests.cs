@@ -140,6 +140,15 @@ namespace Tests
         }
 
         [Fact]
+        public void RowMatchesOnlyWhenTheOtherHasEachOfItsFields()
+        {
+            var rad = new Fendafen.IxlaLor { ["Kstnr"] = "10" };
+            Assert.True(rad.Matches(new Fendafen.IxlaLor { ["Kstnr"] = "10", ["Kstnamn"] = "Administration" }));
+            Assert.False(rad.Matches(new Fendafen.IxlaLor { ["Kstnr"] = "20" }));
+            Assert.False(rad.Matches(new Fendafen.IxlaLor { ["Kstnamn"] = "Administration" }));
+        }
+
+        [Fact]
         public void ValidatorRefusesABadAccount()
         {
             var fel = Assert.Throws<EvveVia.ValidationException>(() =>

@@ -66,9 +66,8 @@ namespace Fendafen
             foreach (var field in Headings)
             {
                 // Only this row's fields are compared, so extra fields in otherRow are ignored and
-                // the result is not symmetric. A field missing from otherRow throws
-                // KeyNotFoundException instead of returning false.
-                if (!Equals(this[field], otherRow[field]))
+                // the result is not symmetric. A field missing from otherRow makes the rows differ.
+                if (!otherRow.ContainsKey(field) || !Equals(this[field], otherRow[field]))
                 {
                     return false;
                 }
