@@ -8,7 +8,7 @@ namespace RestApiServer.Controllers
     [Authorize]
     public class ManageController : ApiController
     {
-        public ManageController()
+        private ManageController()
         {
         }
 
