@@ -4,7 +4,7 @@ using System.IO;
 namespace Tests
 {
     /// <summary>
-    /// A fresh copy of the sample data (004_RestApiServer/Resources/Testdata) in a temp folder.
+    /// A fresh copy of the sample data (RestApiServer/Resources/Testdata) in a temp folder.
     /// </summary>
     public static class Testdata
     {
