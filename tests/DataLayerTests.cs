@@ -142,10 +142,10 @@ namespace Tests
         [Fact]
         public void RowMatchesOnlyWhenTheOtherHasEachOfItsFields()
         {
-            var rad = new Fendafen.IxlaLor { ["Kstnr"] = "10" };
-            Assert.True(rad.Matches(new Fendafen.IxlaLor { ["Kstnr"] = "10", ["Kstnamn"] = "Administration" }));
-            Assert.False(rad.Matches(new Fendafen.IxlaLor { ["Kstnr"] = "20" }));
-            Assert.False(rad.Matches(new Fendafen.IxlaLor { ["Kstnamn"] = "Administration" }));
+            var rad = new Fendafen.SparseRow { ["Kstnr"] = "10" };
+            Assert.True(rad.Matches(new Fendafen.SparseRow { ["Kstnr"] = "10", ["Kstnamn"] = "Administration" }));
+            Assert.False(rad.Matches(new Fendafen.SparseRow { ["Kstnr"] = "20" }));
+            Assert.False(rad.Matches(new Fendafen.SparseRow { ["Kstnamn"] = "Administration" }));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace RestApiServer
             config.Formatters.JsonFormatter.Indent = true;
             config.Formatters.XmlFormatter.Indent = true;
 
-            config.Services.Replace(typeof(ITraceWriter), new WepApiTraceWriter());
+            config.Services.Replace(typeof(ITraceWriter), new WebApiTraceWriter());
 
             // Web API routes
             config.Routes.MapHttpRoute(

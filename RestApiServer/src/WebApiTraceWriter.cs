@@ -5,7 +5,7 @@ using System.Web.Http.Tracing;
 
 namespace RestApiServer
 {
-    public class WepApiTraceWriter : ITraceWriter
+    public class WebApiTraceWriter : ITraceWriter
     {
         private ILog _log = AppInfo.Instance.Log;
 

@@ -14,7 +14,7 @@ namespace Fendafen
     /// The field values can be accessed using the indexer accepting the column name.
     /// </remarks>
     [Serializable]
-    public class IxlaLor : IEnumerable, ISerializable
+    public class SparseRow : IEnumerable, ISerializable
     {
         private const string NullValue = "EWI.WebService.NullType";
 
@@ -61,7 +61,7 @@ namespace Fendafen
             }
         }
 
-        public bool Matches(IxlaLor otherRow)
+        public bool Matches(SparseRow otherRow)
         {
             foreach (var field in Headings)
             {
