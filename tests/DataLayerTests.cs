@@ -107,17 +107,17 @@ namespace Tests
         public void AccountCrudReadsTheAccountsOfThePrimaryYear()
         {
             var crud = new AccountCRUD(new TableFactory(), Testdata.Demo(new DateTime(2026, 5, 1)));
-            var accounts = crud.RetreiveAll();
+            var accounts = crud.RetrieveAll();
             Assert.Equal(8, accounts.Count);
             Assert.Equal(accounts.Select(a => a.Id).OrderBy(a => a), accounts.Select(a => a.Id));
 
-            var hyra = crud.RetreiveItem("5010");
+            var hyra = crud.RetrieveItem("5010");
             Assert.Equal(Account.AccountType.cost, hyra.Type);
             Assert.Equal(Account.CombinationCheckType.mandatory, hyra.CostUnitCheck);
-            var fel = Assert.Throws<ItemNotFoundException>(() => crud.RetreiveItem("9999"));
+            var fel = Assert.Throws<ItemNotFoundException>(() => crud.RetrieveItem("9999"));
             Assert.Contains("9999", fel.Message);
 
-            Assert.Throws<BusinessLogicException>(() => new AccountCRUD(new TableFactory(), new DraravoContext(Testdata.Kopia())).RetreiveAll());
+            Assert.Throws<BusinessLogicException>(() => new AccountCRUD(new TableFactory(), new DraravoContext(Testdata.Kopia())).RetrieveAll());
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace Tests
         [Fact]
         public void FilobjektWritesDefaultFileThenReadsBackWhatWasSaved()
         {
-            var mapp = FilobjektHelpers<Filobjekttest>.KomplettFysiskSökvägMedAvlutandeBackslash;
+            var mapp = FilobjektHelpers<Filobjekttest>.KomplettFysiskSökvägMedAvslutandeBackslash;
             if (Directory.Exists(mapp))
                 Directory.Delete(mapp, true);
 

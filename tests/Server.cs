@@ -31,7 +31,7 @@ namespace Tests
             listener.Stop();
 
             FilobjektHelpers<AppSettingsFil>.Spara(new AppSettingsFil { DraravoDataFolderPath = Testdata.Kopia(), ServerBindingHostname = "localhost", ServerBindingPort = port });
-            File.WriteAllText(FilobjektHelpers<AppSettingsFil>.KomplettFysiskSökvägMedAvlutandeBackslash + "ClientsFil.json", new JObject
+            File.WriteAllText(FilobjektHelpers<AppSettingsFil>.KomplettFysiskSökvägMedAvslutandeBackslash + "ClientsFil.json", new JObject
             {
                 ["AllClients"] = new JArray(Client("test", "user"), Client("reader", "reader"))
             }.ToString());

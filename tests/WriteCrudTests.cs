@@ -37,7 +37,7 @@ namespace Tests
             Assert.Equal(2601, svar.FiscalYear);
             Assert.Equal(3, svar.Id);
 
-            var läst = crud.RetreiveItem("A:3");
+            var läst = crud.RetrieveItem("A:3");
             Assert.Equal(new[] { "5010", "2440" }, läst.LedgerEntries.Select(l => l.Account));
             Assert.Equal("10", läst.LedgerEntries[0].CostUnit);
             Assert.Equal(800m, läst.Total);
@@ -48,7 +48,7 @@ namespace Tests
             andra.Supplier = "L20";
             andra.InvoiceTotal = 100;
             Assert.Equal(2, crud.Create(andra).Id);
-            var info = new PaymentInfoCRUD(_factory, context, null).RetreiveItem("2");
+            var info = new PaymentInfoCRUD(_factory, context, null).RetrieveItem("2");
             Assert.Equal(100m, info.InvoiceBalance);
             Assert.Equal(new DateTime(2026, 5, 6), info.LatestTransactionDate);
         }
@@ -77,7 +77,7 @@ namespace Tests
 
             var stängt = new JournalEntryCRUD(_factory, Testdata.Demo(new DateTime(2025, 5, 1)), null);
             Assert.Throws<YearClosedException>(() => stängt.Create(Entry("2025-05-05", ("6110", 1), ("1930", -1))));
-            Assert.Equal(3, crud.RetreiveAll().Count);
+            Assert.Equal(3, crud.RetrieveAll().Count);
         }
 
         [Fact]
@@ -103,7 +103,7 @@ namespace Tests
             var crud = new JournalEntryCRUD(_factory, context, null);
             var id = crud.Create(Entry("2026-05-05", ("1930", 10), ("3010", -10))).Id;
             Assert.Contains(new LazyLoadedTable<KONTER>(db), k => k.Vernr == id && k.Kontonr == "3001");
-            Assert.Equal("3010", crud.RetreiveItem("A:" + id).LedgerEntries[1].Account);
+            Assert.Equal("3010", crud.RetrieveItem("A:" + id).LedgerEntries[1].Account);
         }
 
         [Fact]

@@ -94,7 +94,7 @@ namespace Draravo.Helpers
 			}
 
 			//# Om sökvägen inte finns sedan tidigare så skapas den av applikationen.
-			Directory.CreateDirectory(KomplettFysiskSökvägMedAvlutandeBackslash);
+			Directory.CreateDirectory(KomplettFysiskSökvägMedAvslutandeBackslash);
 			// The whole file is overwritten with indented JSON.
 			File.WriteAllText(FilnamnMedKomplettFysiskSökväg, JsonNETHelpers.Serialisera(objekt, true));
 
@@ -126,7 +126,7 @@ namespace Draravo.Helpers
 
 
 
-		public static string KomplettFysiskSökvägMedAvlutandeBackslash
+		public static string KomplettFysiskSökvägMedAvslutandeBackslash
 		{
 			get
 			{
@@ -160,7 +160,7 @@ namespace Draravo.Helpers
 
 
 
-		public static string FilnamnMedKomplettFysiskSökväg => KomplettFysiskSökvägMedAvlutandeBackslash == null ? null : string.Format("{0}{1}", KomplettFysiskSökvägMedAvlutandeBackslash, _filnamn());
+		public static string FilnamnMedKomplettFysiskSökväg => KomplettFysiskSökvägMedAvslutandeBackslash == null ? null : string.Format("{0}{1}", KomplettFysiskSökvägMedAvslutandeBackslash, _filnamn());
 
 		private static string _applikationensRotmapp() => AppDomain.CurrentDomain.BaseDirectory;
 

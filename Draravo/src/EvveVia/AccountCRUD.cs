@@ -29,7 +29,7 @@ namespace EvveVia
         /// Returns all accounts sorted by Id. A duplicate Id makes SortedList.Add throw
         /// ArgumentException.
         /// </summary>
-        public Draravo.Accounts RetreiveAll()
+        public Draravo.Accounts RetrieveAll()
         {
             CheckCompanyAndFiscalYear();
 
@@ -64,7 +64,7 @@ namespace EvveVia
         /// <summary>
         /// Throws ItemNotFoundException when no exact match for id exists.
         /// </summary>
-        public Account RetreiveItem(string id)
+        public Account RetrieveItem(string id)
         {
             CheckCompanyAndFiscalYear();
 

@@ -43,7 +43,7 @@ namespace EvveVia
             return null;
         }
 
-        public JournalEntries RetreiveAll()
+        public JournalEntries RetrieveAll()
         {
             CheckCompanyAndFiscalYear();
             var result = new JournalEntries();
@@ -54,7 +54,7 @@ namespace EvveVia
         /// <summary>
         /// Kastar ItemNotFoundException när verifikationen saknas.
         /// </summary>
-        public JournalEntry RetreiveItem(string id)
+        public JournalEntry RetrieveItem(string id)
         {
             CheckCompanyAndFiscalYear();
             var key = FindKey(id);
@@ -202,7 +202,7 @@ namespace EvveVia
         /// </summary>
         public string AddAttachedFile(string id, string contentType, Stream stream)
         {
-            var entry = RetreiveItem(id);
+            var entry = RetrieveItem(id);
             var dir = _context.PrimaryFiscalYear.DocumentDirectoryPath;
             Directory.CreateDirectory(dir);
             string name;

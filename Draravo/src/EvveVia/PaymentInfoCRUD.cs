@@ -22,7 +22,7 @@ namespace EvveVia
         /// <summary>
         /// id är leverantörsfakturans ankomstnummer; kastar ItemNotFoundException när fakturan saknas.
         /// </summary>
-        public PaymentInfo RetreiveItem(string id)
+        public PaymentInfo RetrieveItem(string id)
         {
             CheckCompanyAndFiscalYear();
             var rekar = _context.PrimaryFiscalYear.InternalId;

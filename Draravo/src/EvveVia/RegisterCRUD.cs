@@ -38,7 +38,7 @@ namespace EvveVia
         /// <summary>
         /// Alla objekt sorterade på id. Ett id som förekommer två gånger kastar ArgumentException.
         /// </summary>
-        public TList RetreiveAll()
+        public TList RetrieveAll()
         {
             var items = new SortedList<string, TItem>();
             foreach (var record in ReadRecords<TRecord>(DatabasePath))
@@ -54,7 +54,7 @@ namespace EvveVia
         /// <summary>
         /// Kastar ItemNotFoundException när id saknas.
         /// </summary>
-        public TItem RetreiveItem(string id)
+        public TItem RetrieveItem(string id)
         {
             using (var table = _tableFactory.CreateInstance<TRecord>(DatabasePath))
             {
@@ -116,7 +116,7 @@ namespace EvveVia
             _context = context;
         }
 
-        public FiscalYears RetreiveAll()
+        public FiscalYears RetrieveAll()
         {
             CheckCompanyAndFiscalYear();
             var result = new FiscalYears();

@@ -134,7 +134,7 @@ namespace RestApiServer.Controllers {
 		virtual public HttpResponseMessage Accounts() {
 			var crud = new EvveVia.AccountCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var accounts = crud.RetreiveAll();
+				var accounts = crud.RetrieveAll();
 				return Request.CreateResponse(HttpStatusCode.OK, accounts);
 			}
 			catch (EvveVia.BusinessLogicException e) {
@@ -148,7 +148,7 @@ namespace RestApiServer.Controllers {
 			GiveErrorIfIdIsNull(id);
 			var crud = new EvveVia.AccountCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var account = crud.RetreiveItem(id);
+				var account = crud.RetrieveItem(id);
 				if (account == null) {
 					throw new HttpResponseException(HttpStatusCode.NotFound);
 				}
@@ -164,7 +164,7 @@ namespace RestApiServer.Controllers {
 		virtual public HttpResponseMessage Companies() {
 			var crud = new EvveVia.CompaniesCRUD(new FendafenDatabase.TableFactory(), GetContext());
 			try {
-				var companies = crud.RetreiveAll();
+				var companies = crud.RetrieveAll();
 				return Request.CreateResponse(HttpStatusCode.OK, companies);
 			}
 			catch (EvveVia.BusinessLogicException e) {
@@ -178,7 +178,7 @@ namespace RestApiServer.Controllers {
 			GiveErrorIfIdIsNull(id);
 			var crud = new EvveVia.CompaniesCRUD(new FendafenDatabase.TableFactory(), GetContext());
 			try {
-				var company = crud.RetreiveItem(id);
+				var company = crud.RetrieveItem(id);
 				if (company == null) {
 					throw new HttpResponseException(HttpStatusCode.NotFound);
 				}
@@ -210,7 +210,7 @@ namespace RestApiServer.Controllers {
 		virtual public HttpResponseMessage CostUnits() {
 			var crud = new EvveVia.CostUnitCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var costUnits = crud.RetreiveAll();
+				var costUnits = crud.RetrieveAll();
 				return Request.CreateResponse(HttpStatusCode.OK, costUnits);
 			}
 			catch (EvveVia.BusinessLogicException e) {
@@ -224,7 +224,7 @@ namespace RestApiServer.Controllers {
 			GiveErrorIfIdIsNull(id);
 			var crud = new EvveVia.CostUnitCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var costUnit = crud.RetreiveItem(id);
+				var costUnit = crud.RetrieveItem(id);
 				if (costUnit == null) {
 					throw new HttpResponseException(HttpStatusCode.NotFound);
 				}
@@ -240,7 +240,7 @@ namespace RestApiServer.Controllers {
 		virtual public HttpResponseMessage Currencies() {
 			var crud = new EvveVia.CurrenciesCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var currencies = crud.RetreiveAll();
+				var currencies = crud.RetrieveAll();
 				return Request.CreateResponse(HttpStatusCode.OK, currencies);
 			}
 			catch (EvveVia.BusinessLogicException e) {
@@ -254,7 +254,7 @@ namespace RestApiServer.Controllers {
 			GiveErrorIfIdIsNull(id);
 			var crud = new EvveVia.CurrenciesCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var currency = crud.RetreiveItem(id);
+				var currency = crud.RetrieveItem(id);
 				if (currency == null) {
 					throw new HttpResponseException(HttpStatusCode.NotFound);
 				}
@@ -270,7 +270,7 @@ namespace RestApiServer.Controllers {
 		virtual public HttpResponseMessage Customers() {
 			var crud = new EvveVia.CustomersCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var customers = crud.RetreiveAll();
+				var customers = crud.RetrieveAll();
 				return Request.CreateResponse(HttpStatusCode.OK, customers);
 			}
 			catch (EvveVia.BusinessLogicException e) {
@@ -284,7 +284,7 @@ namespace RestApiServer.Controllers {
 			GiveErrorIfIdIsNull(id);
 			var crud = new EvveVia.CustomersCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var customer = crud.RetreiveItem(id);
+				var customer = crud.RetrieveItem(id);
 				if (customer == null) {
 					throw new HttpResponseException(HttpStatusCode.NotFound);
 				}
@@ -300,7 +300,7 @@ namespace RestApiServer.Controllers {
 		virtual public HttpResponseMessage FiscalYears() {
 			var crud = new EvveVia.FiscalYearsCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var fiscalYears = crud.RetreiveAll();
+				var fiscalYears = crud.RetrieveAll();
 				return Request.CreateResponse(HttpStatusCode.OK, fiscalYears);
 			}
 			catch (EvveVia.BusinessLogicException e) {
@@ -355,7 +355,7 @@ namespace RestApiServer.Controllers {
 		virtual public HttpResponseMessage JournalEntries() {
 			var crud = new EvveVia.JournalEntryCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken(), _log);
 			try {
-				var journalEntries = crud.RetreiveAll();
+				var journalEntries = crud.RetrieveAll();
 				return Request.CreateResponse(HttpStatusCode.OK, journalEntries);
 			}
 			catch (EvveVia.BusinessLogicException e) {
@@ -369,7 +369,7 @@ namespace RestApiServer.Controllers {
 			GiveErrorIfIdIsNull(id);
 			var crud = new EvveVia.JournalEntryCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken(), _log);
 			try {
-				var journalEntry = crud.RetreiveItem(id);
+				var journalEntry = crud.RetrieveItem(id);
 				if (journalEntry == null) {
 					throw new HttpResponseException(HttpStatusCode.NotFound);
 				}
@@ -400,8 +400,8 @@ namespace RestApiServer.Controllers {
 			CheckThatUserIsAllowedToWrite();
 
 			if ( ! item.JournalDate.HasValue) {
-				var response10 = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Eftersom verifikationen saknar verifikatdatum (JournalDate) kan räkenskapsår inte väljas.");
-				throw new HttpResponseException(response10);
+				var errorResponse = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Eftersom verifikationen saknar verifikatdatum (JournalDate) kan räkenskapsår inte väljas.");
+				throw new HttpResponseException(errorResponse);
 			}
 
 			EvveVia.JournalEntryCRUD crud;
@@ -410,8 +410,8 @@ namespace RestApiServer.Controllers {
 				crud = new EvveVia.JournalEntryCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken(item.JournalDate), _log);
 			}
 			catch (EvveVia.ItemNotFoundException) {
-				var response10 = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Det finns inget räkenskapsår som omfattar angivet verifikatdatum.");
-				throw new HttpResponseException(response10);
+				var errorResponse = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Det finns inget räkenskapsår som omfattar angivet verifikatdatum.");
+				throw new HttpResponseException(errorResponse);
 			}
 
 			try {
@@ -431,7 +431,7 @@ namespace RestApiServer.Controllers {
 			GiveErrorIfIdIsNull(id);
 			var crud = new EvveVia.PaymentInfoCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken(), _log);
 			try {
-				var paymentInfo = crud.RetreiveItem(id);
+				var paymentInfo = crud.RetrieveItem(id);
 				if (paymentInfo == null) {
 					throw new HttpResponseException(HttpStatusCode.NotFound);
 				}
@@ -454,8 +454,8 @@ namespace RestApiServer.Controllers {
 			CheckThatUserIsAllowedToWrite();
 
 			if (item == null) {
-				var response10 = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Anropet saknar faktura.");
-				throw new HttpResponseException(response10);
+				var errorResponse = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Anropet saknar faktura.");
+				throw new HttpResponseException(errorResponse);
 			}
 
 			if ( ! item.InvoiceDate.HasValue) {
@@ -471,8 +471,8 @@ namespace RestApiServer.Controllers {
 				crud = new EvveVia.InvoiceCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken(item.InvoiceDate), _log);
 			}
 			catch (EvveVia.ItemNotFoundException) {
-				var response10 = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Det finns inget räkenskapsår som omfattar angivetfakturadatum.");
-				throw new HttpResponseException(response10);
+				var errorResponse = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Det finns inget räkenskapsår som omfattar angivetfakturadatum.");
+				throw new HttpResponseException(errorResponse);
 			}
 			try {
 				// Create invoice
@@ -490,7 +490,7 @@ namespace RestApiServer.Controllers {
 		virtual public HttpResponseMessage Projects() {
 			var crud = new EvveVia.ProjectsCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var projects = crud.RetreiveAll();
+				var projects = crud.RetrieveAll();
 				return Request.CreateResponse(HttpStatusCode.OK, projects);
 			}
 			catch (EvveVia.BusinessLogicException e) {
@@ -504,7 +504,7 @@ namespace RestApiServer.Controllers {
 			GiveErrorIfIdIsNull(id);
 			var crud = new EvveVia.ProjectsCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var project = crud.RetreiveItem(id);
+				var project = crud.RetrieveItem(id);
 				if (project == null) {
 					throw new HttpResponseException(HttpStatusCode.NotFound);
 				}
@@ -520,7 +520,7 @@ namespace RestApiServer.Controllers {
 		virtual public HttpResponseMessage Suppliers() {
 			var crud = new EvveVia.SuppliersCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var suppliers = crud.RetreiveAll();
+				var suppliers = crud.RetrieveAll();
 				return Request.CreateResponse(HttpStatusCode.OK, suppliers);
 			}
 			catch (EvveVia.BusinessLogicException e) {
@@ -534,7 +534,7 @@ namespace RestApiServer.Controllers {
 			GiveErrorIfIdIsNull(id);
 			var crud = new EvveVia.SuppliersCRUD(new FendafenDatabase.TableFactory(), GetContextFromAccessToken());
 			try {
-				var supplier = crud.RetreiveItem(id);
+				var supplier = crud.RetrieveItem(id);
 				if (supplier == null) {
 					throw new HttpResponseException(HttpStatusCode.NotFound);
 				}
@@ -582,8 +582,8 @@ namespace RestApiServer.Controllers {
 			}
 
 			// Build response matching service reference to result
-			var response11 = new Draravo.AttachFileResponse() { InternalId = internalId };
-			return Request.CreateResponse(HttpStatusCode.Created, response11);
+			var attachFileResponse = new Draravo.AttachFileResponse() { InternalId = internalId };
+			return Request.CreateResponse(HttpStatusCode.Created, attachFileResponse);
 		}
 
 		private void CheckThatModelIsValid() {

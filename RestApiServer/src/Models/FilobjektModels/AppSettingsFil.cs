@@ -67,12 +67,12 @@ namespace RestApiServer.Models.FilobjektModels
     /// </summary>
     public bool ÄrFelaktiga(out string felbeskrivning)
     {
-      var installfelDetaijl = "Inställningen finns i '" + FilobjektHelpers<AppSettingsFil>.FilnamnMedKomplettFysiskSökväg + "'.";
+      var installfelDetalj = "Inställningen finns i '" + FilobjektHelpers<AppSettingsFil>.FilnamnMedKomplettFysiskSökväg + "'.";
 
       var dir = new DirectoryInfo(DraravoDataFolderPathExpanded);
       if (!dir.Exists)
       {
-        felbeskrivning = "Den inställda mappen för Edisons data ('" + DraravoDataFolderPathExpanded + "') finns inte." + StringHelpers.Radbyte(1) + installfelDetaijl;
+        felbeskrivning = "Den inställda mappen för Edisons data ('" + DraravoDataFolderPathExpanded + "') finns inte." + StringHelpers.Radbyte(1) + installfelDetalj;
         return true;
       }
 
@@ -81,7 +81,7 @@ namespace RestApiServer.Models.FilobjektModels
       FileInfo fil = new FileInfo(DraravoDataFolderPathExpanded + @"\FORETAG.EXD");
       if (!fil.Exists)
       {
-        felbeskrivning = "Den inställda mappen för Edisons data ('" + DraravoDataFolderPathExpanded + "') innehåller inga Draravo-data (ingen FORETAG.EXD)." + StringHelpers.Radbyte(1) + installfelDetaijl;
+        felbeskrivning = "Den inställda mappen för Edisons data ('" + DraravoDataFolderPathExpanded + "') innehåller inga Draravo-data (ingen FORETAG.EXD)." + StringHelpers.Radbyte(1) + installfelDetalj;
         return true;
       }
 
