@@ -253,11 +253,7 @@ namespace Draravo
         {
           return null;
         }
-        if (_accountReverseTranslations.ContainsKey(presentationId))
-        {
-          return _accountReverseTranslations[presentationId];
-        }
-        return presentationId;
+        return _accountReverseTranslations[presentationId];
       }
       return presentationId;
     }

@@ -116,7 +116,7 @@ namespace Draravo
             } while (currentMonth <= lastOfFiscalYear);
             
             _start = firstOfFiscalYear.StartDatum;
-            _end = (lastOfFiscalYear).SlutDatum;
+            _end = lastOfFiscalYear.SlutDatum;
             _primary = false;
             _closed = true;
         }

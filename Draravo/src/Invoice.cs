@@ -10,7 +10,7 @@ namespace Draravo {
 	/// Customer invoice header with its lines. Type defaults to debit because debit is the first
 	/// enum member.
 	/// </summary>
-	[DataContract(Name = "Invoice", Namespace = Namespaces.API),]
+	[DataContract(Name = "Invoice", Namespace = Namespaces.API)]
     [DebuggerDisplay("{Account}, {LedgerDate}, {Amount}")]
     public class Invoice {
 		/// <summary>

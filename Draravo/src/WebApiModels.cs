@@ -113,7 +113,7 @@ namespace Draravo
 
     /// <summary>Gets or sets the 'SUMMA EXKL MOMS' value (Summa exkl moms).</summary>
     [DataMember(Order = 3)]
-    public decimal SumExMoms { get; set; } = (decimal)0.0;
+    public decimal SumExMoms { get; set; } = 0m;
 
     /// <summary>Gets or sets an indicator of whether or not any row has a discount.</summary>
     [DataMember(Order = 4)]
@@ -129,19 +129,19 @@ namespace Draravo
 
     /// <summary>Gets or sets the 'TAXUNDERLAG Moms nr 1' value.</summary>
     [DataMember(Order = 6)]
-    public decimal Momsunderlag0 { get; set; } = (decimal)0.0;
+    public decimal Momsunderlag0 { get; set; } = 0m;
 
     /// <summary>Gets or sets the 'TAXUNDERLAG Moms nr 2' value.</summary>
     [DataMember(Order = 7)]
-    public decimal Momsunderlag1 { get; set; } = (decimal)0.0;
+    public decimal Momsunderlag1 { get; set; } = 0m;
 
     /// <summary>Gets or sets the 'TAXUNDERLAG Moms nr 3' value.</summary>
     [DataMember(Order = 8)]
-    public decimal Momsunderlag2 { get; set; } = (decimal)0.0;
+    public decimal Momsunderlag2 { get; set; } = 0m;
 
     /// <summary>Gets or sets the 'TAXUNDERLAG Moms nr 4' value.</summary>
     [DataMember(Order = 9)]
-    public decimal Momsunderlag3 { get; set; } = (decimal)0.0;
+    public decimal Momsunderlag3 { get; set; } = 0m;
 
     #endregion TAXUNDERLAG
 
@@ -149,27 +149,27 @@ namespace Draravo
 
     /// <summary>Gets or sets the 'FAKTURABELOPP' value (Faktura belopp).</summary>
     [DataMember(Order = 10)]
-    public decimal FaktBel { get; set; } = (decimal)0.0;
+    public decimal FaktBel { get; set; } = 0m;
 
     /// <summary>Gets or sets the 'AVRUNDNING' value (Rundning).</summary>
     [DataMember(Order = 11)]
-    public decimal Avrundning { get; set; } = (decimal)0.0;
+    public decimal Avrundning { get; set; } = 0m;
 
     /// <summary>Gets or sets the 'MOMS belopp' value (Moms).</summary>
     [DataMember(Order = 12)]
-    public decimal Momsbel { get; set; } = (decimal)0.0;
+    public decimal Momsbel { get; set; } = 0m;
 
     /// <summary>Gets or sets the 'MOMS belopp nr 1' value (Moms belopp nr 1).</summary>
     [DataMember(Order = 13)]
-    public decimal Momsbel1 { get; set; } = (decimal)0.0;
+    public decimal Momsbel1 { get; set; } = 0m;
 
     /// <summary>Gets or sets the 'MOMS belopp nr 2' value (Moms belopp nr 2).</summary>
     [DataMember(Order = 14)]
-    public decimal Momsbel2 { get; set; } = (decimal)0.0;
+    public decimal Momsbel2 { get; set; } = 0m;
 
     /// <summary>Gets or sets the 'MOMS belopp nr 3' value (Moms belopp nr 3).</summary>
     [DataMember(Order = 15)]
-    public decimal Momsbel3 { get; set; } = (decimal)0.0;
+    public decimal Momsbel3 { get; set; } = 0m;
 
     #endregion TOTALS
 
@@ -307,7 +307,7 @@ namespace Draravo
       decimal rest = Totals.FaktBel - Math.Truncate(Totals.FaktBel);
       // A fraction of exactly 0.50 rounds up. Example: 123.50 gives Avrundning 0.50 and FaktBel
       // 124, so FaktBel always equals the unrounded total plus Avrundning.
-      if (rest >= (decimal)0.50)
+      if (rest >= 0.50m)
       {
         Totals.Avrundning = 1 - rest;
         Totals.FaktBel = Math.Truncate(Totals.FaktBel) + 1;

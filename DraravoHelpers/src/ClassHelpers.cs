@@ -603,7 +603,7 @@ namespace Draravo.Helpers
 
 
 				//# Om ingen <p>-tagg finns, lägg till dessa. Detta för snygga radbrytningar osv.
-				var _innehållet = (string) htmlString.ToString();
+				var _innehållet = htmlString.ToString();
 
 				if(StringHelpers.IsNullOrWhiteSpace(_innehållet))
 				{

@@ -36,10 +36,7 @@ namespace Draravo.Helpers
 			}
 			else
 			{
-				filobjektet = new Tmodel();
-
 				//# Deserialisera på samma sätt som Spara() serialiserade.
-				JsonNETHelpers.Deserialisera<Tmodel>(File.ReadAllText(FilnamnMedKomplettFysiskSökväg));
 				filobjektet = JsonNETHelpers.Deserialisera<Tmodel>(File.ReadAllText(FilnamnMedKomplettFysiskSökväg));
 			}
 

@@ -160,7 +160,7 @@ namespace Draravo.Helpers
         public static string FirstCharToUpper(this string value)
         {
             if (value == null)
-                return (string)null;
+                return null;
             if (value.Length == 0)
                 return value;
             char[] charArray = value.ToCharArray();
@@ -448,7 +448,7 @@ namespace Draravo.Helpers
                 return MvcHtmlString.Create("<p></p>");
             }
 
-            data = Regex.Replace(data, "((\\s*(\\r\\n|\\n|\\n\\r){1}\\s*){2,}(?!\\s*$))|(\\s*<br\\s*\\/?\\s*>\\s*<br\\s*\\/?\\s*?>\\s*)", string.Format("{0}</p>{1}<p>{2}\t", (object) _radbyte, (object) _radbyte, (object) _radbyte), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            data = Regex.Replace(data, "((\\s*(\\r\\n|\\n|\\n\\r){1}\\s*){2,}(?!\\s*$))|(\\s*<br\\s*\\/?\\s*>\\s*<br\\s*\\/?\\s*?>\\s*)", string.Format("{0}</p>{1}<p>{2}\t", _radbyte, _radbyte, _radbyte), RegexOptions.IgnoreCase | RegexOptions.Singleline);
             data = data._tillKomplettInlineHtmlHelper().ToString();
 
             string htmlUtanInlinetaggar = data.TaBortAllaHtmlInlinetaggar();

@@ -104,14 +104,7 @@ namespace RestApiServer
 
                 if (!string.IsNullOrEmpty(company))
                 {
-                    try
-                    {
-                        context.SelectCompany(company);
-                    }
-                    catch (ItemNotFoundException)
-                    {
-                        throw;
-                    }
+                    context.SelectCompany(company);
 
                     if (date != null)
                     {
@@ -132,7 +125,7 @@ namespace RestApiServer
         {
             foreach (var key in _allContexts.Keys.ToList())
             {
-                var elapsed = (DateTime.Now - _allContexts[key].LastUsed);
+                var elapsed = DateTime.Now - _allContexts[key].LastUsed;
                 if (elapsed > new TimeSpan(0, 4, 0))
                 {
                     _allContexts.Remove(key);

@@ -60,12 +60,7 @@ namespace RestApiServer
 
             app.UseOAuthAuthorizationServer(options);
 
-            OAuthBearerAuthenticationOptions OAuthBearerOptions = new OAuthBearerAuthenticationOptions()
-            {
-
-            };
-
-            app.UseOAuthBearerAuthentication(OAuthBearerOptions);
+            app.UseOAuthBearerAuthentication(new OAuthBearerAuthenticationOptions());
         }
     }
 }

@@ -123,7 +123,7 @@ namespace RestApiServer.Controllers {
 		[HttpGet]
 		[AllowAnonymous]
 		virtual public HttpResponseMessage Delay(string id) {
-			var requestId = delayId++;
+			delayId++;
 			_log.Info($"Delay {id} started");
 			Task.Delay(4000).Wait();
 			_log.Info($"Delay {id} ended");
