@@ -9,12 +9,12 @@ namespace Draravo
   using System.Diagnostics;
   using System.Runtime.Serialization;
 
-  #region 01 Leverantörsfaktura
+  #region Leverantörsfaktura
 
   /// <summary>
   /// Data representation of a payment info
   /// </summary>
-  [DataContract(Name = "PaymentInfo", Namespace = "https://api.draravo.example/api/")]
+  [DataContract(Name = "PaymentInfo", Namespace = Namespaces.API)]
   [DebuggerDisplay("{Journal}:{Id}")]
   public class PaymentInfo : DraravoObject
   {
@@ -80,16 +80,16 @@ namespace Draravo
     }
   }
 
-  #endregion 01 Leverantörsfaktura
+  #endregion Leverantörsfaktura
 
-  #region 04 Kundfaktura
+  #region Kundfaktura
 
   /// <summary>
   /// Data representation of the totals of an invoice.
   /// </summary>
   [Serializable]
   [DebuggerDisplay("{Id}")]
-  [DataContract(Name = "InvoiceTotals", Namespace = "https://api.draravo.example/api/")]
+  [DataContract(Name = "InvoiceTotals", Namespace = Namespaces.API)]
   public class InvoiceTotals
   {
     public InvoiceTotals() { }
@@ -399,5 +399,5 @@ namespace Draravo
 
   }
 
-  #endregion 04 Kundfaktura
+  #endregion Kundfaktura
 }

@@ -264,8 +264,8 @@ namespace Draravo.Helpers
                 // Each argument gets a heading with its name and runtime type, then its JSON. A
                 // null value prints "<null>" for both the type and the content.
                 stringBuilder.Append(
-                    $"Parametern '{keyValuePair.Key}' av typen '{(keyValuePair.Value?.GetType()?.Name).EllerNulltext("<null>")}':" + StringHelpers.Radbyte(1) +
-                    (keyValuePair.Value != null ? JsonNETHelpers.Serialisera(keyValuePair.Value, true) : "<null>") + StringHelpers.Radbyte(1));
+                    $"Parametern '{keyValuePair.Key}' av typen '{(keyValuePair.Value?.GetType()?.Name).EllerNulltext(StringHelpers.Nulltext)}':" + StringHelpers.Radbyte(1) +
+                    (keyValuePair.Value != null ? JsonNETHelpers.Serialisera(keyValuePair.Value, true) : StringHelpers.Nulltext) + StringHelpers.Radbyte(1));
             }
 
             return stringBuilder.ToString();

@@ -249,7 +249,7 @@ namespace Draravo.Helpers
         public static bool ÄrFördunkladEpostadress(this string epostadressSomKanskeÄrFördunklad)
         {
             if (epostadressSomKanskeÄrFördunklad.IsNullOrWhiteSpace()) return false;
-            string mönster = "^([a-zA-Z0-9\\-+]+([\\.+_-][a-zA-Z0-9\\-+]+)*)@(([a-zA-Z0-9\\-+]+((\\.|[-]{1,2})[a-zA-Z0-9\\-+]+)*)\\.(XN\\-\\-[a-zA-Z0-9]{2,50}|[a-zA-Z0-9]{2,50}))$";
+            string mönster = RegexMönsterHelpers.ValideraEpostadress;
             mönster = mönster.Replace("\\.", "\\*"); // Ersätt punkt med asterisk i mönstret.
             mönster = mönster.Replace("@", "(\\!|%21)"); // Ersätt snabel-a med !/&#x0025;21 i mönstret.
             var match = Regex.Match(epostadressSomKanskeÄrFördunklad, mönster);

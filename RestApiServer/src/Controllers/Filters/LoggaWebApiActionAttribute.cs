@@ -83,7 +83,7 @@ namespace RestApiServer.Controllers.Filters
                 {
                     if (_loggbaraMediatyper.Find(x => x == reqMediaType) != null)
                     {
-                        string actionContent = (actionExecutedContext?.ActionContext?.RequestContentObjectToJson()).EllerNulltext("<null>");
+                        string actionContent = (actionExecutedContext?.ActionContext?.RequestContentObjectToJson()).EllerNulltext(StringHelpers.Nulltext);
                         // Blank request content is skipped so no empty "Request content" entry is
                         // written.
                         if (!actionContent.IsNullOrWhiteSpace())
@@ -98,7 +98,7 @@ namespace RestApiServer.Controllers.Filters
                 {
                     if (_loggbaraMediatyper.Find(x => x == reqMediaType) != null)
                     {
-                        string actionContent = (actionExecutedContext?.ActionContext?.RequestContentObjectToJson()).EllerNulltext("<null>");
+                        string actionContent = (actionExecutedContext?.ActionContext?.RequestContentObjectToJson()).EllerNulltext(StringHelpers.Nulltext);
                         if (!actionContent.IsNullOrWhiteSpace())
                             _log.Debug($"   {reqIdText} Request content:{StringHelpers.Radbyten(2)}{actionContent}");
                     }
@@ -114,7 +114,7 @@ namespace RestApiServer.Controllers.Filters
 
                 if (_loggbaraMediatyper.Find(x => x == reqMediaType) != null)
                 {
-                    var actionContent = (actionExecutedContext?.ActionContext?.RequestContentObjectToJson()).EllerNulltext("<null>");
+                    var actionContent = (actionExecutedContext?.ActionContext?.RequestContentObjectToJson()).EllerNulltext(StringHelpers.Nulltext);
                     if (!actionContent.IsNullOrWhiteSpace())
                         _log.Warn($"   {reqIdText} Request content:{StringHelpers.Radbyten(2)}{actionContent}");
                 }

@@ -25,7 +25,7 @@ namespace RestApiServer.Controllers.Filters
 
                 // Unlike the action filter, the request body is logged here whatever its media
                 // type.
-                string actionContent = (actionExecutedContext?.ActionContext?.RequestContentObjectToJson()).EllerNulltext("<null>");
+                string actionContent = (actionExecutedContext?.ActionContext?.RequestContentObjectToJson()).EllerNulltext(StringHelpers.Nulltext);
                 if (!actionContent.IsNullOrWhiteSpace())
                     _log.Fatal($"   {reqIdText} Request content:{StringHelpers.Radbyten(2)}{actionContent}");
 
